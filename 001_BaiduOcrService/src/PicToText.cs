@@ -33,8 +33,7 @@ namespace BaiduOcrService
             try
             {
                  temp = new Baidu.Aip.Ocr.Ocr(key, value).GeneralBasic(bytes).ToString();
-                Console.WriteLine("第"+i+"次识别成功");
-                i++;
+                Console.WriteLine("第" + (Interlocked.Increment(ref i) - 1) + "次识别成功");
             }
             catch (Exception e)
             {
@@ -53,8 +52,7 @@ namespace BaiduOcrService
             try
             {
                  temp = new Baidu.Aip.Ocr.Ocr(key, value).Handwriting(bytes).ToString();
-                Console.WriteLine("第" + i + "次识别成功");
-                i++;
+                Console.WriteLine("第" + (Interlocked.Increment(ref i) - 1) + "次识别成功");
             }
             catch (Exception e)
             {
