@@ -17,23 +17,23 @@ namespace BaiduOcrService
         /// <summary>
         /// Static, so the success count is shared by every instance and both recognition methods.
         /// </summary>
-        static int i = 1;
+        static int count = 1;
 
         public PicToText()
         {
             Console.WriteLine("图文识别服务已启动");
         }
 
-        public string PicTo(string ds64)
+        public string PicTo(string base64)
         {
             // Throws FormatException on invalid Base64 before the try block, so a malformed image
             // string reaches the caller instead of returning null.
-            byte[] bytes = Convert.FromBase64String(ds64);
+            byte[] bytes = Convert.FromBase64String(base64);
             string temp = null;
             try
             {
                  temp = new Baidu.Aip.Ocr.Ocr(key, value).GeneralBasic(bytes).ToString();
-                Console.WriteLine("第" + (Interlocked.Increment(ref i) - 1) + "次识别成功");
+                Console.WriteLine("第" + (Interlocked.Increment(ref count) - 1) + "次识别成功");
             }
             catch (Exception e)
             {
@@ -45,14 +45,14 @@ namespace BaiduOcrService
             
         }
 
-        public string HPicTo(string ds64)
+        public string HPicTo(string base64)
         {
-            byte[] bytes = Convert.FromBase64String(ds64);
+            byte[] bytes = Convert.FromBase64String(base64);
             string temp = null;
             try
             {
                  temp = new Baidu.Aip.Ocr.Ocr(key, value).Handwriting(bytes).ToString();
-                Console.WriteLine("第" + (Interlocked.Increment(ref i) - 1) + "次识别成功");
+                Console.WriteLine("第" + (Interlocked.Increment(ref count) - 1) + "次识别成功");
             }
             catch (Exception e)
             {
